@@ -1,0 +1,36 @@
+using System;
+using Newtonsoft.Json;
+
+namespace Newtonsoft.Json.Bson
+{
+#pragma warning restore 1591
+
+    /// <summary>
+    /// Signed byte so MinKey can be -1. The codes are written into BSON data and must keep their
+    /// values.
+    /// </summary>
+    internal enum BsonType : sbyte
+    {
+        Number = 1,
+        String = 2,
+        Object = 3,
+        Array = 4,
+        Binary = 5,
+        Undefined = 6,
+        Oid = 7,
+        Boolean = 8,
+        Date = 9,
+        Null = 10,
+        Regex = 11,
+        Reference = 12,
+        Code = 13,
+        Symbol = 14,
+        CodeWScope = 15,
+        Integer = 16,
+        TimeStamp = 17,
+        Long = 18,
+
+        MinKey = -1,
+        MaxKey = 127
+    }
+}

@@ -9,7 +9,6 @@ using ALVORIA.CustomChannelManagement;
 using ALVORIA.PluginBase;
 using System;
 using System.Collections.Generic;
-using System.Extensions;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 

@@ -299,7 +299,7 @@ namespace ALVORIA.PluginBase
                 {
                     Information("PluginManagement.GetValue", "as string");
                     // A missing setting makes this throw; the outer empty catch then returns
-                    // default(T) and not inDefaultValue.
+                    // inDefaultValue.
                     var retval = this[inSettingsName].ToString();
                     return (T)(object)retval;
                 }
@@ -308,7 +308,7 @@ namespace ALVORIA.PluginBase
                     try
                     {
                         // A missing setting throws here, inside the inner try, so inDefaultValue
-                        // is returned. For T = string that same case gives null.
+                        // is returned.
                         Information("PluginManagement.GetValue", "get converter for value " + this[inSettingsName].ToString());
 
                         TypeConverter tc = TypeDescriptor.GetConverter(typeof(T));
@@ -330,7 +330,7 @@ namespace ALVORIA.PluginBase
             {
             }
 
-            return default(T);
+            return inDefaultValue;
         }
 
         private void RetrieveSettings()
@@ -484,9 +484,8 @@ namespace ALVORIA.PluginBase
             get
             {
                 this.Information("NameFilter", "Build NameFilter");
-                // The conditions are ORed, so several NotEqual exclusions together match almost
-                // any name; a single exclusion behaves as expected.
-                FilterExpression filter = new FilterExpression(LogicalOperator.Or);
+                // Exclusions must all hold, so their conditions are ANDed; inclusions are ORed.
+                FilterExpression filter = new FilterExpression(LogicalOperator.And);
 
 
                 // Exclusions take precedence, and any exclusion causes the inclusion list to be
@@ -499,6 +498,7 @@ namespace ALVORIA.PluginBase
                 }
                 if (filter.Conditions.Count > 0) return filter;
 
+                filter.FilterOperator = LogicalOperator.Or;
                 foreach (var inName in this.IncludedSettingNames ?? new List<string>())
                 {
                     this.Information("NameFilter", " IncludedSetting : " + (inName.Contains("%") ? ConditionOperator.Like : ConditionOperator.Equal) + " " + inName);

@@ -43,7 +43,7 @@ namespace ALVORIA.PluginBase
                 {
                     ent = new Entity("alvoria_belmetix_key");
                     ent.Attributes.Add("alvoria_name", this.Name);
-                    ent.Attributes.Add("alvoria_belmetix_settings", new EntityReference("alvoria_belmetix_settings", Parent.SettingsID));
+                    ent.Attributes.Add("alvoria_belmetix_settingsid", new EntityReference("alvoria_belmetix_settings", Parent.SettingsID));
                     ent.Attributes.Add("alvoria_keyvalue", Value);
 
                     Id = this.Parent.Service.Create(ent);

@@ -10,8 +10,8 @@ namespace Stubs.Crm
 {
     public class ExecutionContext : IPluginExecutionContext, IWorkflowContext
     {
-        public Guid UserId { get; set; } = Guid.NewGuid();
-        public int Depth { get; set; } = 1;
+        public Guid UserId { get; } = Guid.NewGuid();
+        public int Depth { get; } = 1;
         public ParameterCollection InputParameters { get; } = new ParameterCollection();
         public ParameterCollection OutputParameters { get; } = new ParameterCollection();
         public EntityImageCollection PreEntityImages { get; } = new EntityImageCollection();
@@ -76,16 +76,16 @@ namespace Stubs.Crm
     {
         public ExecutionContext Context { get; } = new ExecutionContext();
         public TracingService Tracing { get; } = new TracingService();
-        public OrganizationServiceFactory Factory { get; }
+        private readonly OrganizationServiceFactory factory;
 
         public ServiceProvider(IOrganizationService service)
         {
-            Factory = new OrganizationServiceFactory(service);
+            factory = new OrganizationServiceFactory(service);
         }
 
         public object GetService(Type serviceType)
         {
-            return new object[] { Context, Tracing, Factory }.FirstOrDefault(serviceType.IsInstanceOfType);
+            return new object[] { Context, Tracing, factory }.FirstOrDefault(serviceType.IsInstanceOfType);
         }
     }
 }

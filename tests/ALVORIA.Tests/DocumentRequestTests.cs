@@ -77,6 +77,9 @@ namespace ALVORIA.Tests
             yield return new object[] { "birthdate", birthdate, birthdate.Ticks.ToString() };
             yield return new object[] { "lastname", "Smith", "Smith" };
             yield return new object[] { "nickname", null, null };
+            yield return new object[] { "gendercode", new OptionSetValue(2), "00000000000000000002" };
+            yield return new object[] { "creditlimit", new Money(1500m), "1500" };
+            yield return new object[] { "parentcustomerid", new EntityReference("account", Guid.NewGuid()) { Name = "Contoso" }, "Contoso" };
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using Microsoft.Xrm.Sdk;
 using Stubs.Crm;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ALVORIA.Tests
@@ -67,6 +68,18 @@ namespace ALVORIA.Tests
             Assert.Empty(service.All("task"));
             Assert.Empty(service.Interactions);
             Assert.All(service.All("alvoria_mkmultipartitem"), item => Assert.Equal(0, item.GetAttributeValue<OptionSetValue>("statecode").Value));
+        }
+
+        [Fact]
+        public void ACollectorWithoutThresholdFinishesAndDoesNothing()
+        {
+            service.Update(new Entity("alvoria_mkmultipartcollector", collector) { ["alvoria_threshold"] = null });
+            AddItems(2);
+
+            Assert.True(Task.Run(() => Update()).Wait(TimeSpan.FromSeconds(30)), "the update never finished");
+
+            Assert.Empty(service.All("task"));
+            Assert.Empty(service.Interactions);
         }
     }
 }

@@ -2,6 +2,7 @@ using ALVORIA.CustomChannelActivityPlugin;
 using ALVORIA.CustomChannelManagement;
 using ALVORIA.PluginBase;
 using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Query;
 using Stubs.Crm;
 using System;
 using System.Collections.Generic;
@@ -72,6 +73,23 @@ namespace ALVORIA.Tests
 
             Assert.Equal(new[] { "debugplugin", "debugsql" }, excluding.Settings.Select(s => s.Name).OrderBy(n => n));
             Assert.Equal(new[] { "debugplugin", "debugsql" }, including.Settings.Select(s => s.Name).OrderBy(n => n));
+        }
+
+        private class NameFilterFailsManager : CustomChannelManager
+        {
+            public NameFilterFailsManager(IServiceProvider serviceProvider) : base(serviceProvider) { }
+            protected override FilterExpression NameFilter { get { throw new InvalidOperationException("name filter failed"); } }
+        }
+
+        [Fact]
+        public void AQueryThatFailsToBuildReadsNoKeysOfAnotherProduct()
+        {
+            var other = service.Create(new Entity("alvoria_belmetix_settings") { ["alvoria_name"] = "Other", ["alvoria_producttype"] = "server" });
+            service.Create(new Entity("alvoria_belmetix_key") { ["alvoria_name"] = "foreign", ["alvoria_belmetix_settingsid"] = new EntityReference("alvoria_belmetix_settings", other) });
+            var platform = new ServiceProvider(service);
+
+            Assert.False(new NameFilterFailsManager(platform).HasSettings);
+            Assert.Contains(platform.Tracing.Lines, line => line.EndsWith("name filter failed"));
         }
 
         private void RunPlugin()

@@ -24,7 +24,8 @@ namespace ALVORIA.Configuration
         public virtual T ReadOnDemand<T>(string inAttributeName, bool enforceRetrieveMultiple = false)
         {
             // An attribute already in the entity is returned without a server call; anything else
-            // is fetched, and default(T) is returned on failure or when the attribute is absent.
+            // is fetched, and default(T) is returned when the attribute is absent. A failed fetch
+            // is logged and thrown on.
             if (CrmObject.Contains(inAttributeName)) return CrmObject.GetAttributeValue<T>(inAttributeName);
             else
             {
@@ -44,7 +45,11 @@ namespace ALVORIA.Configuration
                     }
                     if (retrieved != null && retrieved.Contains(inAttributeName)) return retrieved.GetAttributeValue<T>(inAttributeName);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    PluginManagement.Error("ReadOnDemand " + inAttributeName, ex);
+                    throw;
+                }
                 return default(T);
             }
         }

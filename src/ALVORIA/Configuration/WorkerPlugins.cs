@@ -177,8 +177,9 @@ namespace ALVORIA.Configuration
         /// <summary>
         /// Reads one field from the referenced record and returns it as a string. Integer types are
         /// left-padded with zeros to 20 characters, which fits the largest ulong, so 42 becomes
-        /// eighteen zeros followed by 42. Dates become the tick count of the UTC time. Returns null
-        /// when the field is absent or the retrieve fails.
+        /// eighteen zeros followed by 42, and so is the value of a choice. Dates become the tick
+        /// count of the UTC time, a currency its amount and a lookup the name of its record.
+        /// Returns null when the field is absent or the retrieve fails.
         /// </summary>
         private object TransformAttribute(string inFieldName, EntityReference inSource)
         {
@@ -189,6 +190,10 @@ namespace ALVORIA.Configuration
                 if (target.Contains(inFieldName))
                 {
                     var attval = target[inFieldName];
+                    // A choice or currency sorts by its value, and a lookup by its name.
+                    if (attval is OptionSetValue) attval = ((OptionSetValue)attval).Value;
+                    else if (attval is Money) attval = ((Money)attval).Value;
+                    else if (attval is EntityReference) attval = ((EntityReference)attval).Name;
 
                     if ((attval is ushort) || (attval is uint) || (attval is ulong) || (attval is short) || (attval is int) || (attval is long))
                         return attval.ToString().PadLeft(20, '0');
@@ -414,10 +419,10 @@ namespace ALVORIA.Configuration
 
                         PluginManager.Information("Checking batch of size " + splitList.Count.ToString() + "@ page " + batch.ToString());
 
-                        // Decided before the page is processed. A short page is always the last
-                        // one: it is skipped normally, and processed and then followed by loop
-                        // exit when finalizing.
-                        isbatch = splitList.Count >= mpc.Threshold;
+                        // Decided before the page is processed. A short or empty page is always
+                        // the last one: it is skipped normally, and processed and then followed by
+                        // loop exit when finalizing. With no Threshold every page is empty.
+                        isbatch = splitList.Count > 0 && splitList.Count >= mpc.Threshold;
                         batch++;
 
                         if (!isbatch && !isFinalizer)

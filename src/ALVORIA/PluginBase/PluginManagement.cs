@@ -470,9 +470,10 @@ namespace ALVORIA.PluginBase
                 }
                 catch (Exception)
                 {
-                    // If building the query fails, the query built so far is still returned, which
-                    // may lack the parent condition.
+                    // If building the query fails, the error goes on to the caller, so a query
+                    // that may lack the parent condition is never run.
                     this.Information("prop::Query", "booboo");
+                    throw;
                 }
                 return queryCompatSettingskey;
 
@@ -555,8 +556,8 @@ namespace ALVORIA.PluginBase
         }
 
         /// <summary>
-        /// Returns null when there is no matching constructor or construction fails; the failure
-        /// message goes only to the supplied trace, and the exception is swallowed.
+        /// Returns null when there is no matching constructor. A failed construction is traced
+        /// and thrown on as an InvalidPluginExecutionException that carries its cause.
         /// </summary>
         private static T InvokeCi<T>(ConstructorInfo ci, object[] parameters, ITracingService inTrace) where T : PluginManagement
         {
@@ -578,7 +579,10 @@ namespace ALVORIA.PluginBase
 
                     return retval;
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    throw new InvalidPluginExecutionException("Invoke constructor error " + (ex.InnerException ?? ex).Message, ex);
+                }
             }
             return null;
 

@@ -5,6 +5,7 @@ using Microsoft.Xrm.Sdk.Query;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ALVORIA.Configuration;
+using ALVORIA.CrmDataProvider.VersionControl;
 using ALVORIA.CustomChannelManagement;
 using ALVORIA.PluginBase;
 using System;
@@ -58,7 +59,7 @@ namespace ALVORIA.Configuration
                 // this block is swallowed.
                 try
                 {
-                    PluginManager.Information("Finished ExecutePlugin : 2020.22@it.1");
+                    PluginManager.Information("Finished ExecutePlugin : " + AttachmentExtractor.CoreVersion + "@it.1");
                     var debug = PluginManager["debugplugin"];
                     if (debug.Eq("true"))
                     {

@@ -34,7 +34,7 @@ namespace ALVORIA.CrmDataProvider.VersionControl
         /// <summary>
         /// new builds to be used at customers since 10540
         /// </summary>
-        public const string BuildVersionATNew = "2020.15.*";
+        public const string BuildVersionATNew = CoreVersionATNew + ".*";
 
         public const string PluginVersion = "2020.1";
     }

@@ -5,11 +5,10 @@ namespace ALVORIA.CrmDataProvider.VersionControl
     /// </summary>
     public class AttachmentExtractor
     {
-        public const string BuildVersion = "2020.22.*";
+        public const string BuildVersion = CoreVersion + ".*";
 
         /// <summary>
-        /// Matches the start of BuildVersion only by hand. The WorkerPlugin finish log repeats the
-        /// same number as literal text.
+        /// The start of BuildVersion; the WorkerPlugin finish log shows it too.
         /// </summary>
         public const string CoreVersion = "2020.22";
     }

@@ -22,15 +22,14 @@ namespace ALVORIA.CrmDataProvider.VersionControl
         public const string DocumentsCorePackServerAutoMergeGlobalButtonVersion = "2020.176";
 
         /// <summary>
-        /// Built from majorVersion plus a literal "125"; minorVersion is not used.
-        /// AutoMergeSolutionPrefix repeats both numbers as text, so these three constants change
-        /// together.
+        /// Built from majorVersion and minorVersion, like AutoMergeSolutionPrefix, so these three
+        /// constants change together.
         /// </summary>
-        public const string AutoMergeSolutionVersion = majorVersion + ".125";
+        public const string AutoMergeSolutionVersion = majorVersion + "." + minorVersion;
 
-        public const string AutoMergeSolutionBuildVersion = majorVersion + ".125.*";
+        public const string AutoMergeSolutionBuildVersion = AutoMergeSolutionVersion + ".*";
 
-        public const string AutoMergeSolutionPrefix = "AM_2020_125";
+        public const string AutoMergeSolutionPrefix = "AM_" + majorVersion + "_" + minorVersion;
 
         public const string AutoMergeOnlineServiceConfiguration = "2020.88.*";
 

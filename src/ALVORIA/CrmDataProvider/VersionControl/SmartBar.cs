@@ -14,13 +14,9 @@ namespace ALVORIA.CrmDataProvider.VersionControl
         /// </summary>
         private const string majorVersion = "2020";
 
-        /// <summary>
-        /// Written as literals rather than joined from majorVersion and minorVersion, so editing
-        /// those constants changes neither CoreVersion nor BuildVersion.
-        /// </summary>
-        public const string CoreVersion = "2020.9";
+        public const string CoreVersion = majorVersion + "." + minorVersion;
 
-        public const string BuildVersion = "2020.9.*";
+        public const string BuildVersion = CoreVersion + ".*";
 
         public const string SmartBarServerDialogAllEntitiesVersion = "2020.1";
     }

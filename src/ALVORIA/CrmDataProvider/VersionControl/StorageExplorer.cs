@@ -17,12 +17,8 @@ namespace ALVORIA.CrmDataProvider.VersionControl
         /// </summary>
         private const string majorVersion = "2020";
 
-        /// <summary>
-        /// Written as literals; the private major and minor constants do not feed into these
-        /// values.
-        /// </summary>
-        public const string CoreVersion = "2020.1";
+        public const string CoreVersion = majorVersion + "." + minorVersion;
 
-        public const string BuildVersion = "2020.1.*";
+        public const string BuildVersion = CoreVersion + ".*";
     }
 }

@@ -15,16 +15,12 @@ namespace ALVORIA.CrmDataProvider.VersionControl
         /// </summary>
         private const string minorVersion = "7";
 
-        /// <summary>
-        /// Only majorVersion is joined in; ".7" is literal text, so changing minorVersion leaves
-        /// this value as it is.
-        /// </summary>
-        public const string BuildVersion = majorVersion + ".7.*";
+        public const string BuildVersion = CoreVersion + ".*";
 
         /// <summary>
         /// mainsolution
         /// </summary>
-        public const string CoreVersion = "2020.7";
+        public const string CoreVersion = majorVersion + "." + minorVersion;
 
         public const string AllEntitiesVersion = "2020.1";
 

@@ -11,7 +11,6 @@ using ALVORIA.PluginBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 
 namespace ALVORIA.Configuration
 {
@@ -124,12 +123,10 @@ namespace ALVORIA.Configuration
 
                     if (interactionRequest != null)
                     {
-                        var result = PluginManager.Service.Execute(interactionRequest);
+                        PluginManager.Service.Execute(interactionRequest);
 
                         PluginManager.Information("created delivered interaction");
                     }
-
-                    var outputs = PluginManager.Context.OutputParameters;
                 }
             }
 
@@ -428,7 +425,7 @@ namespace ALVORIA.Configuration
 
                         if (!isbatch && !isFinalizer)
                         {
-                            PluginManager.Information($"Skip processing, batch size too small");
+                            PluginManager.Information("Skip processing, batch size too small");
                             break;
                         }
 
@@ -436,12 +433,12 @@ namespace ALVORIA.Configuration
 
                         var entityMpfc = new Entity("task");
                         entityMpfc["subject"] = "Created Multipart document for " + splitList.Count.ToString() +
-                            " items out of " + (collectList.Entities.Count).ToString() +
+                            " items out of " + collectList.Entities.Count.ToString() +
                             " at " + DateTime.Now.ToLongTimeString();
 
                         entityMpfc["description"] = string.Join(",", splitList.Select(x => x.Id.ToString() + " / " + x.LogicalName).ToArray());
 
-                        var id = PluginManager.Service.Create(entityMpfc);
+                        PluginManager.Service.Create(entityMpfc);
 
                         foreach (var mpi in splitList)
                         {
@@ -456,11 +453,9 @@ namespace ALVORIA.Configuration
 
                             PluginManager.Information("Disabled " + mpi.LogicalName + "/" + mpi.Id.ToString());
 
-                            Entity ntarget = null;
-
                             var target = mpi.GetAttributeValue<EntityReference>("alvoria_journeyitem");
                             // Retrieves only the columns CreateInteraction reads.
-                            ntarget = PluginManager.Service.Retrieve(target.LogicalName, target.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet(
+                            var ntarget = PluginManager.Service.Retrieve(target.LogicalName, target.Id, new ColumnSet(
                                 "msdyncrm_activityid",
                                 "msdyncrm_customerjourney",
                                 "msdyncrm_customerjourneyiteration",

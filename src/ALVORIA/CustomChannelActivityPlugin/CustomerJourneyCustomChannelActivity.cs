@@ -8,7 +8,7 @@ namespace ALVORIA.CustomChannelActivityPlugin
     {
         public void Execute(IServiceProvider serviceProvider)
         {
-            WorkerPlugin wp = new WorkerPlugin(serviceProvider, ExecutePlugin);
+            new WorkerPlugin(serviceProvider, ExecutePlugin);
         }
 
         public void ExecutePlugin(WorkerPlugin inWP)

@@ -40,8 +40,6 @@ namespace ALVORIA.PluginBase
         {
             try
             {
-                var tracingService = (ITracingService)serviceProvider.GetService(typeof(ITracingService));
-
                 _pmBase = PluginManagement.PluginManagementFactory<T>(serviceProvider, ProductName, IsConfiguration);
                 PluginManager.Information("PluginManagementFactory has returned type of " + _pmBase?.GetType().FullName);
                 PluginManager.Information("this is " + GetType().FullName);
@@ -100,8 +98,6 @@ namespace ALVORIA.PluginBase
         {
             try
             {
-                var tracingService = executionContext?.GetExtension<ITracingService>();
-
                 _pmBase = PluginManagement.PluginManagementFactory<T>(executionContext, ProductName, IsConfiguration);
                 PluginManager.Information("PluginManagementFactory has returned type of " + _pmBase?.GetType().FullName);
                 PluginManager.Information("this is " + GetType().FullName);

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Remoting.Activation;
-using System.Security.Policy;
 using System.Text;
 
 namespace ALVORIA.PluginBase
@@ -361,7 +359,7 @@ namespace ALVORIA.PluginBase
                             {
                                 Id = ent.Id,
                                 Name = ent["alvoria_name"].ToString(),
-                                Value = (ent.GetAttributeValue<string>("alvoria_keyvalue") ?? "").ToString(),
+                                Value = ent.GetAttributeValue<string>("alvoria_keyvalue") ?? "",
                                 Parent = this
                             };
                           

@@ -20,7 +20,7 @@ namespace ALVORIA.AE.Storage.Workflows
 
         protected override void Execute(CodeActivityContext context)
         {
-            WorkerCodeActivity wa = new WorkerCodeActivity(context, ExecuteWorkflow);
+            new WorkerCodeActivity(context, ExecuteWorkflow);
         }
 
         public void ExecuteWorkflow(WorkerCodeActivity inWCA)

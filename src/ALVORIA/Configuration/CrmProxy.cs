@@ -145,9 +145,9 @@ namespace ALVORIA.Configuration
                         if (retval != null) inPM.Information("CrmProxyFactory", "Proxying " + retval.CrmObject?.Id + "/" + retval.CrmObject?.LogicalName);
                         return retval;
                     }
-                    catch (Exception taci)
+                    catch (Exception ex)
                     {
-                        inPM.Error("CrmProxyFactory", "Failed to invoke ctor", taci);
+                        inPM.Error("CrmProxyFactory", "Failed to invoke ctor", ex);
                     }
                 }
                 else inPM.Information("CrmProxyFactory", "no matching ctor");

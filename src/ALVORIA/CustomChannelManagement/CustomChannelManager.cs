@@ -71,7 +71,7 @@ namespace ALVORIA.CustomChannelManagement
         /// Return Proxy from entityreference role as pre image
         /// </summary>
         /// <typeparam name="T"></typeparam>
-        /// <param name="inParamName"></param>
+        /// <param name="inPreImageName"></param>
         /// <returns></returns>
         public T GetProxyFromPreEntityImage<T>(string inPreImageName) where T : CrmProxy
         {

@@ -568,9 +568,9 @@ namespace ALVORIA.PluginBase
                     {
                         retval = (T)ci.Invoke(parameters);
                     }
-                    catch (Exception parserEx)
+                    catch (Exception constructorEx)
                     {
-                        inTrace?.Trace("Invoke constructor error " + parserEx.Message);
+                        inTrace?.Trace("Invoke constructor error " + constructorEx.Message);
                         throw;
                     }
                     retval.Information("Returning instance of " + retval?.ToString());

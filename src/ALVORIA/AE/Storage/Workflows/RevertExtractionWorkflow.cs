@@ -25,15 +25,15 @@ namespace ALVORIA.AE.Storage.Workflows
 
         public void ExecuteWorkflow(WorkerCodeActivity inWCA)
         {
-            var cw = inWCA.PluginManager;
+            var pluginManager = inWCA.PluginManager;
             try
             {
                 const string exceptionTopic = "ExecuteWorkflow";
-                cw.Information(exceptionTopic, "process ExecuteWorkflow finished (send)");
+                pluginManager.Information(exceptionTopic, "process ExecuteWorkflow finished (send)");
             }
             catch (Exception ex)
             {
-                cw.Error("ExecuteWorkflow failed", ex);
+                pluginManager.Error("ExecuteWorkflow failed", ex);
 
                 throw new InvalidPluginExecutionException("Failure", ex);
             }
